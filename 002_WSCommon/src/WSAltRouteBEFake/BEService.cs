@@ -525,7 +525,7 @@ namespace WSAltRouteBEFake
 					//------------------
 					// Read the requested data!
 					byte[]		arrbytInputData = new byte[client.ReceiveBufferSize];
-					objResponseStream.Read(arrbytInputData, 0, client.ReceiveBufferSize);
+					int			intBytesRead = objResponseStream.Read(arrbytInputData, 0, client.ReceiveBufferSize);
 
 					//---------------
 					// Build a string from the request and remove any trailing 'garbage'
@@ -543,7 +543,7 @@ namespace WSAltRouteBEFake
 						//---------
 						// Add WSE support to IP data sockets
 						MemoryStream	StreamInputMsg = new MemoryStream();
-						StreamInputMsg.Write(arrbytInputData, 0, arrbytInputData.Length);
+						StreamInputMsg.Write(arrbytInputData, 0, intBytesRead);
 
 						SoapEnvelope	objIn;
 						objIn = InputStreamToEnvelope(StreamInputMsg);

@@ -9,6 +9,7 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.Xml;
 using Microsoft.Web.Services;
 using Microsoft.Web.Services.Security;
+using EncryptedData = Microsoft.Web.Services.Security.EncryptedData;
 
 
 namespace WSCommon

@@ -7,6 +7,8 @@ using System.Text;
 using Microsoft.Web.Services;
 using Microsoft.Web.Services.Dime;
 using Microsoft.Web.Services.Security;
+using EncryptedData = Microsoft.Web.Services.Security.EncryptedData;
+using Signature = Microsoft.Web.Services.Security.Signature;
 
 namespace WSAltRouteProxy
 {
@@ -75,7 +77,7 @@ namespace WSAltRouteProxy
 		{
 			SymmetricAlgorithm objCrytpAlgo = new TripleDESCryptoServiceProvider();
 			byte[] key                      = { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16 }; // placeholder key
-			byte[] iv                       = { 9, 8, 1, 6, 2, 2, 9 };
+			byte[] iv                       = { 9, 8, 1, 6, 2, 2, 9, 1 };
 			objCrytpAlgo.Key                = key;
 			objCrytpAlgo.IV                 = iv;
 

@@ -35,7 +35,7 @@ namespace WSAltRouteTest
 					{
 						SymmetricAlgorithm objCrytpAlgo = new TripleDESCryptoServiceProvider();
 						byte[] key                      = { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16 }; // placeholder key
-						byte[] iv                       = { 9, 8, 1, 6, 2, 2, 9 };
+						byte[] iv                       = { 9, 8, 1, 6, 2, 2, 9, 1 };
 						objCrytpAlgo.Key                = key;
 						objCrytpAlgo.IV                 = iv;
 
