@@ -4,7 +4,6 @@
 // wsu:Timestamp and a wsrp:path action); the input filter reads them back, asking the password
 // and decryption-key providers that the program's <microsoft.web.services> config section names.
 using System;
-using System.Configuration;
 using System.IO;
 using System.Security.Cryptography;
 using System.Security.Cryptography.Xml;
@@ -187,10 +186,13 @@ namespace Microsoft.Web.Services
 			return vsaAlgorithm.CreateDecryptor(vsaAlgorithm.Key, arrbytIV).TransformFinalBlock(varrbytAll, intIVLength, varrbytAll.Length - intIVLength);
 		}
 
+		// Read from the config file itself: once System.Web.Services has read its own settings,
+		// Mono may answer GetSection through the web configuration, which lacks this section.
 		private static object Provider(string vstrName)
 		{
-			XmlNode			xnSection = (XmlNode) ConfigurationManager.GetSection("microsoft.web.services");
-			XmlNode			xnType = (xnSection == null) ? null : xnSection.SelectSingleNode("security/" + vstrName + "/@type");
+			XmlDocument		docConfig = new XmlDocument();
+			docConfig.Load(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile);
+			XmlNode			xnType = docConfig.SelectSingleNode("configuration/microsoft.web.services/security/" + vstrName + "/@type");
 			if (xnType == null)	throw Failure("no " + vstrName + " is named in the microsoft.web.services config section.");
 			return Activator.CreateInstance(Type.GetType(xnType.Value, true));
 		}

@@ -71,7 +71,8 @@ namespace Microsoft.Web.Services
 
 	namespace Configuration
 	{
-		// The <microsoft.web.services> section: handed back as it stands, read by the Pipeline.
+		// Declares the <microsoft.web.services> section, so the config system accepts it; the
+		// Pipeline reads it from the file.
 		public class WebServicesConfiguration : IConfigurationSectionHandler
 		{
 			public object Create(object vobjParent, object vobjContext, XmlNode vxnSection)
