@@ -91,7 +91,7 @@ namespace WSAltRoute.Tests
 		}
 
 		[Fact]
-		public void FaultsWSERequestsWithWrongPasswordOrKey()
+		public void FaultsWSERequestsWithWrongPasswordOrTamperedBody()
 		{
 			SoapEnvelope envRequest = new SoapEnvelope();
 			envRequest.LoadXml(HELLO_WORLD);
