@@ -42,7 +42,11 @@ namespace Microsoft.Web.Services
 				Add(xeTimestamp, "wsu", "Expires", WSU_NS).InnerText = XmlConvert.ToString(dtCreated.AddMilliseconds(objContext.Timestamp.Ttl), XmlDateTimeSerializationMode.Utc);
 			}
 
-			if (objContext.Security.Tokens.Count == 0 && objContext.Security.Elements.Count == 0)	return;
+			if (objContext.Security.Tokens.Count == 0 && objContext.Security.Elements.Count == 0)
+			{
+				if (!xeHeader.HasChildNodes)	xeHeader.ParentNode.RemoveChild(xeHeader);
+				return;
+			}
 			XmlElement		xeSecurity = Add(xeHeader, "wsse", "Security", WSSE_NS);
 
 			foreach (UsernameToken objToken in objContext.Security.Tokens)

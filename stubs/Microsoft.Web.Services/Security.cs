@@ -171,7 +171,6 @@ namespace Microsoft.Web.Services.Security
 		}
 
 		internal EncryptionKey EncryptionKey { get { return m_ekKey; } }
-		internal DecryptionKey DecryptionKey { get { return m_dkKey; } }
 
 		internal static string AlgorithmUri(SymmetricAlgorithm vsaAlgorithm)
 		{
