@@ -40,6 +40,8 @@ namespace WSAltRoute.Tests
 			m_procHTTP = Start(Path.Combine(OutputDir("stubs/HTTPWebServices"), "HTTPWebServices.exe"), sbHTTPLog);
 			WaitFor(m_sbBackEndLog, "Monitoring IP Socket");
 			WaitFor(sbHTTPLog, "listening");
+			if (m_procBackEnd.HasExited || m_procHTTP.HasExited)
+				throw new InvalidOperationException("A server stopped at start (is its port taken?): " + m_sbBackEndLog + sbHTTPLog);
 
 			// With nothing sent, the polls of both queues time out quietly.
 			Thread.Sleep(1500);

@@ -42,7 +42,9 @@ namespace WSAltRoute.Tests
 			StringBuilder sbLog = new StringBuilder();
 			Process procConsole = BackEndFixture.Start(Path.Combine(strCopy, "WSAltRouteTest.exe"), sbLog);
 			procConsole.StandardInput.Close();
-			Assert.True(procConsole.WaitForExit(180000), "The console did not finish.");
+			bool blnFinished = procConsole.WaitForExit(180000);
+			if (!blnFinished)	procConsole.Kill();
+			Assert.True(blnFinished, "The console did not finish: " + sbLog);
 			procConsole.WaitForExit();
 			Directory.Delete(strCopy, true);
 			return sbLog.ToString();
