@@ -8,6 +8,32 @@ using MQAX200;
 namespace WSAltTransports
 {
 	/// <summary>
+	/// A request to a queue route: the queue the URI names, and the one its reply comes back
+	/// on, ResponseUri's queue, else Queue_resp. vstrSeparator joins the parts of a queue path.
+	/// </summary>
+	internal abstract class QueueWebRequest : AltWebRequest
+	{
+		private Uri m_uriResponse;
+		private string m_strSeparator;
+
+		protected QueueWebRequest(Uri vuriRequest, Uri vuriResponse, string vstrSeparator) : base(vuriRequest)
+		{
+			m_uriResponse = vuriResponse;
+			m_strSeparator = vstrSeparator;
+		}
+
+		protected string QueueName
+		{
+			get { return CustomUri.Queue(RequestUri, m_strSeparator); }
+		}
+
+		protected string ResponseQueueName
+		{
+			get { return (m_uriResponse != null) ? CustomUri.Queue(m_uriResponse, m_strSeparator) : QueueName + "_resp"; }
+		}
+	}
+
+	/// <summary>
 	/// msmq://./private$/Queue: sends to the queue with ResponseQueue set to ResponseUri's queue
 	/// (else Queue_resp) and takes the reply whose CorrelationId is the request's Id.
 	/// </summary>
@@ -20,19 +46,16 @@ namespace WSAltTransports
 			return new MSMQWebRequest(vuriRequest, ResponseUri);
 		}
 
-		private class MSMQWebRequest : AltWebRequest
+		private class MSMQWebRequest : QueueWebRequest
 		{
-			private Uri m_uriResponse;
-
-			internal MSMQWebRequest(Uri vuriRequest, Uri vuriResponse) : base(vuriRequest)
+			internal MSMQWebRequest(Uri vuriRequest, Uri vuriResponse) : base(vuriRequest, vuriResponse, "\\")
 			{
-				m_uriResponse = vuriResponse;
 			}
 
 			protected override byte[] Exchange(byte[] varrbytRequest)
 			{
-				string		strQueueName = CustomUri.Queue(RequestUri, "\\");
-				string		strResponseQueueName = (m_uriResponse != null) ? CustomUri.Queue(m_uriResponse, "\\") : strQueueName + "_resp";
+				string		strQueueName = QueueName;
+				string		strResponseQueueName = ResponseQueueName;
 
 				Message		objRequestMsg = new Message();
 				objRequestMsg.BodyStream = new MemoryStream(varrbytRequest);
@@ -73,19 +96,16 @@ namespace WSAltTransports
 			return new MQWebRequest(vuriRequest, ResponseUri);
 		}
 
-		private class MQWebRequest : AltWebRequest
+		private class MQWebRequest : QueueWebRequest
 		{
-			private Uri m_uriResponse;
-
-			internal MQWebRequest(Uri vuriRequest, Uri vuriResponse) : base(vuriRequest)
+			internal MQWebRequest(Uri vuriRequest, Uri vuriResponse) : base(vuriRequest, vuriResponse, "/")
 			{
-				m_uriResponse = vuriResponse;
 			}
 
 			protected override byte[] Exchange(byte[] varrbytRequest)
 			{
-				string				strQueueName = CustomUri.Queue(RequestUri, "/");
-				string				strResponseQueueName = (m_uriResponse != null) ? CustomUri.Queue(m_uriResponse, "/") : strQueueName + "_resp";
+				string				strQueueName = QueueName;
+				string				strResponseQueueName = ResponseQueueName;
 
 				MQSession			objMQSession = new MQSession();
 				MQQueueManager		objMQ = objMQSession.AccessQueueManager(string.Empty);
