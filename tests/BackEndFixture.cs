@@ -30,6 +30,11 @@ namespace WSAltRoute.Tests
 			while (!File.Exists(Path.Combine(m_strRoot, "WSAltRoute.slnx")))
 				m_strRoot = Path.GetDirectoryName(m_strRoot);
 
+			// Mono's test host loses its appSettings once System.Web takes over the configuration,
+			// so the WSE settings are read before any client is made.
+			if (WSAltRouteProxy.ProxyCommonWSE.KEY_XFER == null)
+				throw new InvalidOperationException("The WSE settings are missing from the test host's config.");
+
 			m_strQueueDir = Path.Combine(Path.GetTempPath(), "WSAltRouteTests-" + Guid.NewGuid().ToString("N"));
 			Environment.SetEnvironmentVariable("WSALTROUTE_MQ_DIR", Path.Combine(m_strQueueDir, "mq"));
 			Environment.SetEnvironmentVariable("WSALTROUTE_MSMQ_DIR", Path.Combine(m_strQueueDir, "msmq"));

@@ -4,7 +4,10 @@ using System.Messaging;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
+using System.Web.Services;
 using System.Web.Services.Protocols;
+using System.Xml;
 using Microsoft.Web.Services;
 using Microsoft.Web.Services.Security;
 using MQAX200;
@@ -25,13 +28,51 @@ namespace WSAltRoute.Tests
 			m_befBackEnd = vbefBackEnd;
 		}
 
-		private static string SendOverTcp(string vstrRequest)
+		/// <summary>
+		/// Writes the pieces of a request a moment apart, and reads the reply to its end.
+		/// </summary>
+		private static string SendOverTcp(params string[] varrstrPieces)
 		{
 			using (TcpClient objClient = new TcpClient("localhost", 42000))
 			{
-				byte[] arrbytRequest = Encoding.UTF8.GetBytes(vstrRequest);
-				objClient.GetStream().Write(arrbytRequest, 0, arrbytRequest.Length);
+				for (int intPiece = 0; intPiece < varrstrPieces.Length; intPiece++)
+				{
+					if (intPiece > 0)	Thread.Sleep(200);
+					byte[] arrbytPiece = Encoding.UTF8.GetBytes(varrstrPieces[intPiece]);
+					objClient.GetStream().Write(arrbytPiece, 0, arrbytPiece.Length);
+				}
 				return new StreamReader(objClient.GetStream()).ReadToEnd();
+			}
+		}
+
+		private static string CipherValue(string vstrMessage)
+		{
+			XmlDocument docMessage = new XmlDocument();
+			docMessage.LoadXml(vstrMessage);
+			return docMessage.GetElementsByTagName("CipherValue", "http://www.w3.org/2001/04/xmlenc#")[0].InnerText;
+		}
+
+		/// <summary>
+		/// A Mirelor client of the trinket call whose one value is text.
+		/// </summary>
+		[WebServiceBinding(Name = "Service1Soap", Namespace = "http://tempuri.org/")]
+		public class MirelorTextService : WSAltTransports.MySoapClientProtocol
+		{
+			[SoapDocumentMethod("http://tempuri.org/DoesTrinketExistInMySize2", RequestNamespace = "http://tempuri.org/", ResponseNamespace = "http://tempuri.org/", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+			[DorvaVex.Soap2MirelorExtension]
+			public string DoesTrinketExistInMySize2(string vstrSize)
+			{
+				return (string) Invoke("DoesTrinketExistInMySize2", new object[] { vstrSize })[0];
+			}
+
+			protected override WebRequest GetWebRequest(Uri vuriRequest)
+			{
+				return ProxyCommon.GetWebRequest(vuriRequest, this);
+			}
+
+			protected override WebResponse GetWebResponse(WebRequest vwrRequest)
+			{
+				return ProxyCommon.GetWebResponse(vwrRequest);
 			}
 		}
 
@@ -64,6 +105,9 @@ namespace WSAltRoute.Tests
 			byte[] arrbytImage = Guid.NewGuid().ToByteArray();
 			objService.SendImage(arrbytImage);
 			Assert.Equal(arrbytImage, File.ReadAllBytes(BackEndImage("SendImageIP.gif")));
+
+			// A request that comes in two pieces is read whole.
+			Assert.Contains("Hello World of RowanIP<", SendOverTcp(HELLO_WORLD.Substring(0, 60), HELLO_WORLD.Substring(60)));
 		}
 
 		[Fact]
@@ -75,6 +119,12 @@ namespace WSAltRoute.Tests
 			objService.Url = objService.FormatCustomUri(IP_URI);
 			Assert.Equal("Eastbury, 3 High St.IP-FlatMsg", objService.DoesTrinketExistInMySize2(3));
 			Assert.Equal("Eastbury, 3 High St.IP", objService.DoesTrinketExistInMySize(3));
+
+			// A reply value with markup in it, and a call with no value to send.
+			MirelorTextService objTextService = new MirelorTextService();
+			objTextService.Url = objTextService.FormatCustomUri(IP_URI);
+			Assert.Equal("Eastbury, & High St.IP-FlatMsg", objTextService.DoesTrinketExistInMySize2("&"));
+			Assert.Equal("Eastbury, \n High St.IP-FlatMsg", objTextService.DoesTrinketExistInMySize2(string.Empty));
 		}
 
 		[Fact]
@@ -88,6 +138,29 @@ namespace WSAltRoute.Tests
 			Assert.Single(objService.ResponseSoapContext.Security.Tokens);
 			Assert.Equal(2, objService.ResponseSoapContext.Security.Elements.Count);
 			ProxyCommonWSE.ValidateCredentials(objService.ResponseSoapContext);
+
+			// Each message, the client's and the back end's, is encrypted with an IV of its own.
+			string[] arrstrRequests = new string[2];
+			for (int intRequest = 0; intRequest < 2; intRequest++)
+			{
+				SoapEnvelope envRequest = new SoapEnvelope();
+				envRequest.LoadXml(HELLO_WORLD);
+				ProxyCommonWSE.SetupSOAPRequestContext(envRequest.Context);
+				new Pipeline().ProcessOutputMessage(envRequest);
+				arrstrRequests[intRequest] = envRequest.OuterXml;
+			}
+			Assert.NotEqual(CipherValue(arrstrRequests[0]), CipherValue(arrstrRequests[1]));
+			Assert.NotEqual(CipherValue(SendOverTcp(arrstrRequests[0])), CipherValue(SendOverTcp(arrstrRequests[1])));
+
+			// A reply whose token signs nothing is refused.
+			SoapEnvelope envUnsigned = new SoapEnvelope();
+			envUnsigned.LoadXml(HELLO_WORLD);
+			envUnsigned.Context.Security.Tokens.Add(new UsernameToken("1234", "1234" + ProxyCommonWSE.PROXY_USER_NAME, PasswordOption.SendHashed));
+			new Pipeline().ProcessOutputMessage(envUnsigned);
+			SoapEnvelope envReply = new SoapEnvelope();
+			envReply.LoadXml(envUnsigned.OuterXml);
+			new Pipeline().ProcessInputMessage(envReply);
+			Assert.Throws<ApplicationException>(() => ProxyCommonWSE.ValidateCredentials(envReply.Context));
 		}
 
 		[Fact]

@@ -81,6 +81,20 @@ namespace WSAltRoute.Tests
 		}
 
 		[Fact]
+		public void SecuresCallsWithTheSecretsOfItsConfig()
+		{
+			// A password secret or a key that the back end does not share makes every WSE call fail.
+			foreach (string strSetting in new string[] { "ProxyUserName", "WSEKeyXfer" })
+			{
+				string strLog = RunConsole("EnableHTTPCalls", "false", "EnableMSMQCalls", "false", "EnableMQCalls", "false",
+					strSetting, "EBESExQVFhcYGRobHB0eHw==");
+				Assert.Contains("Hello World of RowanIP\n", strLog);
+				Assert.DoesNotContain("{WSE}", strLog);
+				Assert.Contains("caught in DoHelloWorldThingWSE calling ip://localhost:42000", strLog);
+			}
+		}
+
+		[Fact]
 		public void SkipsDisabledRoutesAndLogsOneLineForEachCallWithoutAnswer()
 		{
 			string strLog = RunConsole("EnableMQCalls", "false",

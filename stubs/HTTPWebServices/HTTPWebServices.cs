@@ -48,6 +48,7 @@ namespace HTTPWebServices
 				{
 					NetworkStream	objStream = objClient.GetStream();
 					objStream.Write(msRequest.ToArray(), 0, (int) msRequest.Length);
+					objClient.Client.Shutdown(SocketShutdown.Send);
 					objStream.CopyTo(msReply);
 				}
 

@@ -132,7 +132,9 @@ namespace DorvaVex
 							// Depth 2 is the method element under Envelope and Body, and depth 4
 							// is the text inside its first parameter. Only that first value is
 							// sent. For example, a body of GetX with p=42 becomes "@@GetX#42".
+							// The method's end tag, met when no value came, adds nothing.
 							case 2:
+								if (vtrXML.NodeType != XmlNodeType.Element)	break;
 								vsbMirelor.Append(vtrXML.Name);
 								vsbMirelor.Append("#");
 								break;
@@ -158,9 +160,9 @@ namespace DorvaVex
 				char[] charsToTrim = { System.Convert.ToChar(0) };
 				// The method name lies between the leading "@@" and the first '#'. For example,
 				// "@@GetX#ok" gives method GetX and result "ok". A reply with no '#' makes
-				// Substring throw.
-				string strMethod = str.Substring(2, (str.IndexOf("#")) - 2);
-				string strResponse = str.Substring(str.IndexOf("#") + 1).Trim(charsToTrim);
+				// Substring throw. Both are escaped before they go into the envelope.
+				string strMethod = XmlConvert.EncodeLocalName(str.Substring(2, (str.IndexOf("#")) - 2));
+				string strResponse = System.Security.SecurityElement.Escape(str.Substring(str.IndexOf("#") + 1).Trim(charsToTrim));
 				StringBuilder vsbXml = new StringBuilder();
 				vsbXml.Append("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
 				// The envelope is built so that its element names match what the proxy expects,

@@ -75,7 +75,7 @@ namespace WSAltRouteBEFake
 			{
 				arrstrAppSettingValues = objAppSettings.GetValues(strKey);
 
-				if (strKey.IndexOf("QueueToMonitor") == 0)
+				if (strKey.ToLower().IndexOf("queuetomonitor") == 0)
 				{
 					if (arrstrAppSettingValues[0].ToLower().IndexOf("msmq://") == 0)		intQueueToListenCount_MSMQ++;
 					else if (arrstrAppSettingValues[0].ToLower().IndexOf("mq://") == 0)		intQueueToListenCount_MQ++;
@@ -103,11 +103,11 @@ namespace WSAltRouteBEFake
 						//-------------
 						if (arrstrAppSettingValues[0].ToLower().IndexOf("msmq://") == 0)
 						{
-							arrstrQueueToListen_MSMQ[intQueueToListenCount_MSMQ++] = arrstrAppSettingValues[0].Replace("msmq://", string.Empty);
+							arrstrQueueToListen_MSMQ[intQueueToListenCount_MSMQ++] = arrstrAppSettingValues[0].Substring("msmq://".Length);
 						}
 						else if (arrstrAppSettingValues[0].ToLower().IndexOf("mq://") == 0)
 						{
-							arrstrQueueToListen_MQ[intQueueToListenCount_MQ++] = arrstrAppSettingValues[0].Replace("mq://", string.Empty);
+							arrstrQueueToListen_MQ[intQueueToListenCount_MQ++] = arrstrAppSettingValues[0].Substring("mq://".Length);
 						}
 					}
 					else
@@ -267,7 +267,8 @@ namespace WSAltRouteBEFake
 
 					//-----
 					MemoryStream	StreamResponseMsgData = new MemoryStream();
-					StreamResponseMsgData.Write(new UTF8Encoding().GetBytes(strResponseMsg), 0, strResponseMsg.Length);
+					byte[]			arrbytResponseMsg = new UTF8Encoding().GetBytes(strResponseMsg);
+					StreamResponseMsgData.Write(arrbytResponseMsg, 0, arrbytResponseMsg.Length);
 
 					Message		objResponseMsg = new Message();
 					objResponseMsg.BodyStream = StreamResponseMsgData;
@@ -302,7 +303,8 @@ namespace WSAltRouteBEFake
 
 						//-----
 						MemoryStream	StreamResponseMsgData = new MemoryStream();
-						StreamResponseMsgData.Write(new UTF8Encoding().GetBytes(strResponseMsg), 0, strResponseMsg.Length);
+						byte[]			arrbytResponseMsg = new UTF8Encoding().GetBytes(strResponseMsg);
+						StreamResponseMsgData.Write(arrbytResponseMsg, 0, arrbytResponseMsg.Length);
 
 						Message		objResponseMsg = new Message();
 						objResponseMsg.BodyStream = StreamResponseMsgData;
@@ -454,8 +456,11 @@ namespace WSAltRouteBEFake
 			finally
 			{
 				// 1.) Finish object cleanup
-				objMQ.Commit();
-				objMQ.Disconnect();
+				if (objMQ != null)
+				{
+					objMQ.Commit();
+					objMQ.Disconnect();
+				}
 				objMQ = null;
 			}
 		}
@@ -523,9 +528,17 @@ namespace WSAltRouteBEFake
 					objResponseStream = client.GetStream();
 
 					//------------------
-					// Read the requested data!
+					// Read the requested data! It may come in several pieces: read until the
+					// requestor closes its side, or sends nothing more for half a second.
+					MemoryStream	StreamRequestData = new MemoryStream();
 					byte[]		arrbytInputData = new byte[client.ReceiveBufferSize];
-					int			intBytesRead = objResponseStream.Read(arrbytInputData, 0, client.ReceiveBufferSize);
+					int			intBytesRead;
+					while ((intBytesRead = objResponseStream.Read(arrbytInputData, 0, client.ReceiveBufferSize)) > 0)
+					{
+						StreamRequestData.Write(arrbytInputData, 0, intBytesRead);
+						if (!client.Client.Poll(500000, SelectMode.SelectRead))	break;
+					}
+					arrbytInputData = StreamRequestData.ToArray();
 
 					//---------------
 					// Build a string from the request and remove any trailing 'garbage'
@@ -543,7 +556,7 @@ namespace WSAltRouteBEFake
 						//---------
 						// Add WSE support to IP data sockets
 						MemoryStream	StreamInputMsg = new MemoryStream();
-						StreamInputMsg.Write(arrbytInputData, 0, intBytesRead);
+						StreamInputMsg.Write(arrbytInputData, 0, arrbytInputData.Length);
 
 						SoapEnvelope	objIn;
 						objIn = InputStreamToEnvelope(StreamInputMsg);
@@ -564,7 +577,7 @@ namespace WSAltRouteBEFake
 					// Return any non-null response!
 					if (strResponseMsg.Length > 0)
 					{
-						byte[]	arrbytMsg = Encoding.ASCII.GetBytes(strResponseMsg);
+						byte[]	arrbytMsg = new UTF8Encoding().GetBytes(strResponseMsg);
 						objResponseStream.Write(arrbytMsg, 0, arrbytMsg.Length);
 					}
 				}
@@ -580,7 +593,7 @@ namespace WSAltRouteBEFake
 					strResponseMsg = BuildFakeResponseFromFault(excError);
 					if (strResponseMsg.Length > 0)
 					{
-						byte[]	arrbytMsg = Encoding.ASCII.GetBytes(strResponseMsg);
+						byte[]	arrbytMsg = new UTF8Encoding().GetBytes(strResponseMsg);
 						objResponseStream.Write(arrbytMsg, 0, arrbytMsg.Length);
 					}
 				}
@@ -917,9 +930,9 @@ namespace WSAltRouteBEFake
 				strBuilderOutputMsg.Append("System.Web.Services.Protocols.SoapHeaderException: Server unavailable, please try later ---&gt; ");
 				strBuilderOutputMsg.Append(objException.GetType().ToString());
 				strBuilderOutputMsg.Append(": ");
-				strBuilderOutputMsg.Append(objException.Message);
+				strBuilderOutputMsg.Append(System.Security.SecurityElement.Escape(objException.Message));
 				strBuilderOutputMsg.Append(Environment.NewLine);
-				strBuilderOutputMsg.Append(objException.StackTrace);
+				strBuilderOutputMsg.Append(System.Security.SecurityElement.Escape(objException.StackTrace));
 				strBuilderOutputMsg.Append(Environment.NewLine);
 				strBuilderOutputMsg.Append("  --- End of inner exception stack trace ---");
 				strBuilderOutputMsg.Append("</faultstring>");
@@ -1013,8 +1026,8 @@ namespace WSAltRouteBEFake
 		//--------------------------------
 		private static void TSLog(string strMsg)
 		{
-			m_intMsgProcessed++;
-			Console.WriteLine(m_intMsgProcessed.ToString("0000: ") + DateTime.Now.ToString("dd MMM yyyy, HH:mm:ss") + ":  " + strMsg);
+			int		intMsgProcessed = Interlocked.Increment(ref m_intMsgProcessed);
+			Console.WriteLine(intMsgProcessed.ToString("0000: ") + DateTime.Now.ToString("dd MMM yyyy, HH:mm:ss") + ":  " + strMsg);
 		}
 }
 }//END namespace

@@ -18,7 +18,8 @@ namespace WSCommon
   internal class WSCommon : ContextBoundObject {
     private const string SEC_INFO_FAIL_MSG = "The security information supplied was not valid.";
 
-    internal const string PROXY_USER_NAME = "SecureWSAltRoute";
+    internal static readonly string PROXY_USER_NAME = System.Configuration.ConfigurationSettings.AppSettings["ProxyUserName"];
+    internal static readonly string KEY_XFER = System.Configuration.ConfigurationSettings.AppSettings["WSEKeyXfer"];
     internal const int SOAP_MSG_EXPIRY_TIME = 60000;
 
     /// <summary>
@@ -163,10 +164,13 @@ namespace WSCommon
                 catch (System.Exception ex) {
                   throw new SoapException(SEC_INFO_FAIL_MSG, new XmlQualifiedName("Bad.UserCreds", "http://nameservice.example/webservices/NameService"));
                 }
+                bIsTokenFound = true;
               }
             }
           }
         }
+        if (!bIsTokenFound)
+          throw new SoapException(SEC_INFO_FAIL_MSG, new XmlQualifiedName("Bad.Signature", "http://nameservice.example/webservices/NameService"));
       }
       catch (System.Exception ex) {
         throw ex;
@@ -198,13 +202,11 @@ namespace WSCommon
     private static EncryptionKey GetEncryptionKey() {
       System.Security.Cryptography.TripleDES td = new TripleDESCryptoServiceProvider();
 
-      // placeholder key material
-      byte[] bytesTDK = {0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08,
-                 0x09, 0x0a, 0x0b, 0x0c, 0x0d, 0x0e, 0x0f, 0x10};
-      byte[] bytesTDIV = {0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08};
+      // the key shared with the clients comes from the config file; each message gets an IV of its own
+      byte[] bytesTDK = Convert.FromBase64String(KEY_XFER);
 
       td.Key = bytesTDK;
-      td.IV = bytesTDIV;
+      td.GenerateIV();
       EncryptionKey oTDKey = new SymmetricEncryptionKey(td);
       KeyInfoName kin = new KeyInfoName();
       kin.Value = "WSAltRouteWSE KeyXfer";

@@ -27,9 +27,8 @@ namespace WSCommon
             // this is it!
             System.Security.Cryptography.TripleDES td = new TripleDESCryptoServiceProvider();
 
-            // placeholder key material
-            byte[] bytesTDK = {0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08,
-                       0x09, 0x0a, 0x0b, 0x0c, 0x0d, 0x0e, 0x0f, 0x10};
+            // the key shared with the clients comes from the config file
+            byte[] bytesTDK = Convert.FromBase64String(WSCommon.KEY_XFER);
             byte[] bytesTDIV = {0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08};
 
             td.Key = bytesTDK;

@@ -18,7 +18,8 @@ namespace WSAltRouteProxy
 	public class ProxyCommonWSE
 	{
 		private const string   SEC_INFO_FAIL_MSG	= @"The security information supplied on the return from call was not valid";
-        public const  string   PROXY_USER_NAME		= @"SecureWSAltRoute";
+        public static readonly string PROXY_USER_NAME	= System.Configuration.ConfigurationSettings.AppSettings["ProxyUserName"];
+		public static readonly string KEY_XFER			= System.Configuration.ConfigurationSettings.AppSettings["WSEKeyXfer"];
 		private const int      SOAP_MSG_EXPIRY_TIME = 60000;
 	
 		public static void SetupSOAPRequestContext(SoapContext vobjSoapContext)
@@ -76,10 +77,9 @@ namespace WSAltRouteProxy
 		private static EncryptionKey GetEncryptionKey()
 		{
 			SymmetricAlgorithm objCrytpAlgo = new TripleDESCryptoServiceProvider();
-			byte[] key                      = { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16 }; // placeholder key
-			byte[] iv                       = { 9, 8, 1, 6, 2, 2, 9, 1 };
+			byte[] key                      = Convert.FromBase64String(KEY_XFER); // shared with the back end
 			objCrytpAlgo.Key                = key;
-			objCrytpAlgo.IV                 = iv;
+			objCrytpAlgo.GenerateIV();      // an IV of its own for each message
 
 			EncryptionKey objEncryptionKey  = new SymmetricEncryptionKey(objCrytpAlgo);
 			KeyInfoName objKeyInfo          = new KeyInfoName();
@@ -180,9 +180,13 @@ namespace WSAltRouteProxy
 							{
 								throw new System.ApplicationException(SEC_INFO_FAIL_MSG + @" [Bad.UserCreds]");
 							}
+							bSigFound = true;
 						}
 					}
 				}
+
+				if (!bSigFound)
+					throw new System.ApplicationException(SEC_INFO_FAIL_MSG + @" [Bad.Signature]");
 			}
 			catch (Exception ex)
 			{

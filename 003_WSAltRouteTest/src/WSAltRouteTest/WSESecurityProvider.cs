@@ -21,7 +21,7 @@ namespace WSAltRouteTest
 		{
 			StringBuilder objStrBldr = new StringBuilder(128);
 			objStrBldr.Append(vUserToken.Username);
-            objStrBldr.Append(@"SecureWSAltRoute");
+            objStrBldr.Append(WSAltRouteProxy.ProxyCommonWSE.PROXY_USER_NAME);
 			return objStrBldr.ToString();
 		}
 
@@ -34,7 +34,7 @@ namespace WSAltRouteTest
 					if(((KeyInfoName)clause).Value == @"WSAltRouteWSE KeyXfer")
 					{
 						SymmetricAlgorithm objCrytpAlgo = new TripleDESCryptoServiceProvider();
-						byte[] key                      = { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16 }; // placeholder key
+						byte[] key                      = Convert.FromBase64String(WSAltRouteProxy.ProxyCommonWSE.KEY_XFER); // shared with the back end
 						byte[] iv                       = { 9, 8, 1, 6, 2, 2, 9, 1 };
 						objCrytpAlgo.Key                = key;
 						objCrytpAlgo.IV                 = iv;

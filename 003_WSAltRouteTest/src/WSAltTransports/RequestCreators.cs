@@ -146,8 +146,8 @@ namespace WSAltTransports
 	}
 
 	/// <summary>
-	/// ip://host:port: writes the whole request on a new connection and reads the reply to the
-	/// end of the stream.
+	/// ip://host:port: writes the whole request on a new connection, closes its sending side, and
+	/// reads the reply to the end of the stream.
 	/// </summary>
 	public class IPRequestCreator : IWebRequestCreate
 	{
@@ -178,6 +178,7 @@ namespace WSAltTransports
 					objClient.ReceiveTimeout = Timeout;
 					NetworkStream	objStream = objClient.GetStream();
 					objStream.Write(varrbytRequest, 0, varrbytRequest.Length);
+					objClient.Client.Shutdown(SocketShutdown.Send);
 
 					MemoryStream	msReply = new MemoryStream();
 					try
