@@ -39,7 +39,7 @@ namespace WSAltRoute.Tests
 			Environment.SetEnvironmentVariable("WSALTROUTE_MQ_DIR", Path.Combine(m_strQueueDir, "mq"));
 			Environment.SetEnvironmentVariable("WSALTROUTE_MSMQ_DIR", Path.Combine(m_strQueueDir, "msmq"));
 
-			m_strBackEndDir = OutputDir("002_WSCommon/src/WSAltRouteBEFake");
+			m_strBackEndDir = OutputDir("WSAltRouteBEFake");
 			m_procBackEnd = Start(Path.Combine(m_strBackEndDir, "WSAltRouteBEFake.exe"), m_sbBackEndLog);
 			StringBuilder sbHTTPLog = new StringBuilder();
 			m_procHTTP = Start(Path.Combine(OutputDir("stubs/HTTPWebServices"), "HTTPWebServices.exe"), sbHTTPLog);

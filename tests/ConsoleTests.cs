@@ -23,7 +23,7 @@ namespace WSAltRoute.Tests
 		/// </summary>
 		private string RunConsole(params string[] varrstrSettings)
 		{
-			string strSource = m_befBackEnd.OutputDir("003_WSAltRouteTest/src/WSAltRouteTest");
+			string strSource = m_befBackEnd.OutputDir("WSAltRouteTest");
 			string strCopy = Path.Combine(Path.GetTempPath(), "WSAltRouteTestRun-" + Guid.NewGuid().ToString("N"));
 			foreach (string strFile in Directory.GetFiles(strSource, "*", SearchOption.AllDirectories))
 			{
