@@ -178,8 +178,7 @@ namespace DorvaVex
 			    vsbXml.Append("Result></");
 				vsbXml.Append(strMethod);
 				vsbXml.Append("Response></soap:Body></soap:Envelope>");
-				String content = vsbXml.ToString();
-				byte[] buffer2 = new System.Text.UTF8Encoding().GetBytes(content);
+				byte[] buffer2 = new System.Text.UTF8Encoding().GetBytes(vsbXml.ToString());
 				newStream.Write(buffer2, 0, buffer2.Length);
 				// The stream is rewound so the deserializer reads the rebuilt envelope from its
 				// start.

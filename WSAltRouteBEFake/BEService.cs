@@ -142,9 +142,9 @@ namespace WSAltRouteBEFake
 
 				//-----------------
 				strPortToListenOn = ConfigurationSettings.AppSettings["PortToListenOn"];
-				int		intConfigValue = 42000;
+				int		intPortToListenOn = 42000;
 				if (strPortToListenOn != null)
-					if (strPortToListenOn.Length > 0)	intConfigValue = Convert.ToInt32(strPortToListenOn);
+					if (strPortToListenOn.Length > 0)	intPortToListenOn = Convert.ToInt32(strPortToListenOn);
 
 				//------
 				string		strMsg = "  Monitoring ";
@@ -155,7 +155,7 @@ namespace WSAltRouteBEFake
 				strMsg += " - with poll time of " + intDelayTime.ToString() + "ms.";
 				TSLog(strMsg);
 
-				TSLog("  Monitoring IP Socket on port " + intConfigValue.ToString());
+				TSLog("  Monitoring IP Socket on port " + intPortToListenOn.ToString());
 				m_ipMsgProcessor = new Thread(new ThreadStart(ProcessIPMessages));
 				m_ipMsgProcessor.Start();
 
@@ -504,12 +504,12 @@ namespace WSAltRouteBEFake
 
 			//------
 			string				strPortToListenOn = ConfigurationSettings.AppSettings["PortToListenOn"];
-			int					intConfigValue = 42000;
+			int					intPortToListenOn = 42000;
 			if (strPortToListenOn != null)
-				if (strPortToListenOn.Length > 0)	intConfigValue = Convert.ToInt32(strPortToListenOn);
+				if (strPortToListenOn.Length > 0)	intPortToListenOn = Convert.ToInt32(strPortToListenOn);
 
 			//-------------------
-			TcpListener			objListener = new TcpListener(intConfigValue);
+			TcpListener			objListener = new TcpListener(intPortToListenOn);
 			objListener.Start();
 
 			//----------------------------------------------

@@ -76,12 +76,12 @@ namespace WSAltRouteProxy
 
 		private static EncryptionKey GetEncryptionKey()
 		{
-			SymmetricAlgorithm objCrytpAlgo = new TripleDESCryptoServiceProvider();
+			SymmetricAlgorithm objCryptAlgo = new TripleDESCryptoServiceProvider();
 			byte[] key                      = Convert.FromBase64String(KEY_XFER); // shared with the back end
-			objCrytpAlgo.Key                = key;
-			objCrytpAlgo.GenerateIV();      // an IV of its own for each message
+			objCryptAlgo.Key                = key;
+			objCryptAlgo.GenerateIV();      // an IV of its own for each message
 
-			EncryptionKey objEncryptionKey  = new SymmetricEncryptionKey(objCrytpAlgo);
+			EncryptionKey objEncryptionKey  = new SymmetricEncryptionKey(objCryptAlgo);
 			KeyInfoName objKeyInfo          = new KeyInfoName();
 			objKeyInfo.Value                = @"WSAltRouteWSE KeyXfer";
 

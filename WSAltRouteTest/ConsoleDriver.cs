@@ -15,7 +15,7 @@ namespace WSAltRouteTest
 	{
 		protected delegate byte[] ReturnImageEventHandler();
 		protected delegate void SendImageEventHandler(byte[] vbytImage);
-		protected delegate string [] HellowWorldArrEventHandler(string vstrName);
+		protected delegate string [] HelloWorldArrEventHandler(string vstrName);
 
 		/// <summary>
 		/// Entry point. Reads appSettings, refuses to run with every transport disabled, and then
@@ -1005,7 +1005,7 @@ namespace WSAltRouteTest
 					WSAltRouteProxy.ProxyCommonWSE.SetupSOAPRequestContext(mySOAPService.RequestSoapContext);
 
 					m_ssiHelloWorldArr = new Asynchronizer(new AsyncCallback(this.HelloWorldArrWSECallback), mySOAPService);
-					IAsyncResult ar = m_ssiHelloWorldArr.BeginInvoke(new HellowWorldArrEventHandler(mySOAPService.HelloWorldArr), 
+					IAsyncResult ar = m_ssiHelloWorldArr.BeginInvoke(new HelloWorldArrEventHandler(mySOAPService.HelloWorldArr), 
 						new object[] {"Alex"} );
 					ar.AsyncWaitHandle.WaitOne(mySOAPService.Timeout + 1000, true);
 					m_ssiHelloWorldArr = null;

@@ -33,13 +33,13 @@ namespace WSAltRouteTest
 				{
 					if(((KeyInfoName)clause).Value == @"WSAltRouteWSE KeyXfer")
 					{
-						SymmetricAlgorithm objCrytpAlgo = new TripleDESCryptoServiceProvider();
+						SymmetricAlgorithm objCryptAlgo = new TripleDESCryptoServiceProvider();
 						byte[] key                      = Convert.FromBase64String(WSAltRouteProxy.ProxyCommonWSE.KEY_XFER); // shared with the back end
 						byte[] iv                       = { 9, 8, 1, 6, 2, 2, 9, 1 };
-						objCrytpAlgo.Key                = key;
-						objCrytpAlgo.IV                 = iv;
+						objCryptAlgo.Key                = key;
+						objCryptAlgo.IV                 = iv;
 
-						SymmetricDecryptionKey objDecryKey = new SymmetricDecryptionKey(objCrytpAlgo, key);
+						SymmetricDecryptionKey objDecryKey = new SymmetricDecryptionKey(objCryptAlgo, key);
 							
 						return objDecryKey;
 					}
